@@ -1,0 +1,182 @@
+/*
+ * Stand-in for EESlvMgr.dll, the native solver manager that src/Native.cs calls and that cannot
+ * be had here. It is a small C library with three built-in algorithms (Trend, Smooth, Backtest),
+ * written from the calls in src/Native.cs; it is built beside the program as libEESlvMgr.dll.so
+ * by EESlvMgr.targets. Status calls return 1 for success and 0 for failure.
+ */
+#include <stdio.h>
+#include <string.h>
+
+#define MAX_NAME 64
+#define MAX_SOLVERS 256
+
+enum Kind { PREDICTOR, FILTER, TEST };
+
+typedef struct
+{
+	const char *name;
+	enum Kind kind;
+	int minInputs, maxInputs, minOutputs, maxOutputs;
+	int minInputLen, maxInputLen, minForecastLen, maxForecastLen;
+	int stateLen;                  /* doubles of model state in the model buffer */
+} Algorithm;
+
+static const Algorithm algorithms[] =
+{
+	{ "Trend",    PREDICTOR, 1, 1, 1, 1, 2, 100000, 0, 1000, 6 },
+	{ "Smooth",   FILTER,    1, 1, 1, 1, 1, 100000, 0, 0,    1 },
+	{ "Backtest", TEST,      1, 1, 1, 1, 1, 100000, 0, -1,   2 },
+};
+
+typedef struct
+{
+	char name[MAX_NAME + 1];
+	const Algorithm *algorithm;
+} OpenSolver;
+
+static OpenSolver solvers[MAX_SOLVERS];
+static int numSolvers = 0;
+
+static const Algorithm *FindAlgorithm(const char *name)
+{
+	for (size_t i = 0; i < sizeof algorithms / sizeof algorithms[0]; i++)
+		if (strcmp(algorithms[i].name, name) == 0)
+			return &algorithms[i];
+	return NULL;
+}
+
+static int FindSolver(const char *name)
+{
+	if (name == NULL)
+		return -1;
+	for (int i = 0; i < numSolvers; i++)
+		if (strcmp(solvers[i].name, name) == 0)
+			return i;
+	return -1;
+}
+
+static const Algorithm *Solver(const char *name)
+{
+	int i = FindSolver(name);
+	return i < 0 ? NULL : solvers[i].algorithm;
+}
+
+static int OpenAs(const char *name, const Algorithm *algorithm)
+{
+	if (algorithm == NULL || strlen(name) > MAX_NAME)
+		return 0;
+	if (FindSolver(name) >= 0)
+		return 1;
+	if (numSolvers == MAX_SOLVERS)
+		return 0;
+	strcpy(solvers[numSolvers].name, name);
+	solvers[numSolvers].algorithm = algorithm;
+	numSolvers++;
+	return 1;
+}
+
+int EEOpenSolver(const char *name)
+{
+	return name == NULL ? 0 : OpenAs(name, FindAlgorithm(name));
+}
+
+int EECloseSolver(const char *name)
+{
+	int i = FindSolver(name);
+	if (i < 0)
+		return 0;
+	memmove(&solvers[i], &solvers[i + 1], (numSolvers - i - 1) * sizeof solvers[0]);
+	numSolvers--;
+	return 1;
+}
+
+/* The name a solver file opens under: the file's name without folder and extension. */
+static int PathName(const char *path, char *name)
+{
+	const char *start = path;
+	for (const char *p = path; *p; p++)
+		if (*p == '/' || *p == '\\')
+			start = p + 1;
+	const char *dot = strrchr(start, '.');
+	size_t len = dot != NULL && dot != start ? (size_t)(dot - start) : strlen(start);
+	if (len == 0 || len > MAX_NAME)
+		return 0;
+	memcpy(name, start, len);
+	name[len] = 0;
+	return 1;
+}
+
+int EEOpenSolverPath(const char *path)
+{
+	char name[MAX_NAME + 1], word[MAX_NAME + 1];
+	if (path == NULL || !PathName(path, name))
+		return 0;
+	FILE *file = fopen(path, "r");
+	if (file == NULL)
+		return 0;
+	int read = fscanf(file, "%64s", word);
+	fclose(file);
+	return read == 1 ? OpenAs(name, FindAlgorithm(word)) : 0;
+}
+
+int EECloseSolverPath(const char *path)
+{
+	char name[MAX_NAME + 1];
+	return path != NULL && PathName(path, name) ? EECloseSolver(name) : 0;
+}
+
+int EENumSolvers(void)
+{
+	return numSolvers;
+}
+
+int EEMaxSolverName(void)
+{
+	return MAX_NAME;
+}
+
+/* Writes up to max characters of the name and a terminator. */
+int EEGetSolverName(int index, char *name, int max)
+{
+	if (index < 0 || index >= numSolvers || name == NULL || max < 0)
+		return 0;
+	snprintf(name, (size_t)max + 1, "%s", solvers[index].name);
+	return 1;
+}
+
+#define LIMIT(call, field) \
+	int call(const char *name) \
+	{ \
+		const Algorithm *a = Solver(name); \
+		return a == NULL ? 0 : a->field; \
+	}
+
+LIMIT(EESolverMinNumInputs, minInputs)
+LIMIT(EESolverMaxNumInputs, maxInputs)
+LIMIT(EESolverMinNumOutputs, minOutputs)
+LIMIT(EESolverMaxNumOutputs, maxOutputs)
+LIMIT(EESolverMinInputLen, minInputLen)
+LIMIT(EESolverMaxInputLen, maxInputLen)
+LIMIT(EESolverMinForecastLen, minForecastLen)
+LIMIT(EESolverMaxForecastLen, maxForecastLen)
+
+int EESolverMaxBufferLen(const char *name, int numInputs, int inputLen, int numOutputs, int forecastLen)
+{
+	const Algorithm *a = Solver(name);
+	return a == NULL ? 0 : a->stateLen * (int)sizeof(double);
+}
+
+int EESolverMaxParamLen(const char *name, int numInputs, int inputLen, int numOutputs, int forecastLen)
+{
+	return Solver(name) == NULL ? 0 : 128;
+}
+
+int EESolverMaxReportLen(const char *name, int numInputs, int inputLen, int numOutputs, int forecastLen)
+{
+	return Solver(name) == NULL ? 0 : 2048;
+}
+
+int EESolverMaxSettingsLen(const char *name, int numInputs, int inputLen, int numOutputs, int forecastLen)
+{
+	return Solver(name) == NULL ? 0 : 2048;
+}

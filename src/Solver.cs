@@ -433,7 +433,7 @@ namespace CynoNo.Forecast.Engine
 					int irc=Output.Rows.Count;		// add any needed rows to
 													// the table
 
-					for (int i=0; i<irc; i++)
+					for (int i=0; i<Math.Min(irc, iOutLen); i++)
 					{
 						// The dates are read back from the array the solver may have written to.
 						Output.Rows[i][0] = Date.FromOLE(pInputMatrix[i]);
@@ -482,7 +482,7 @@ namespace CynoNo.Forecast.Engine
 					
 					irc=Variance.Rows.Count;
 
-					for (int i=0; i<irc; i++)
+					for (int i=0; i<Math.Min(irc, iOutLen); i++)
 					{
 						Variance.Rows[i][0] = Date.FromOLE(pInputMatrix[i]);
 										

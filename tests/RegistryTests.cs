@@ -4,22 +4,10 @@ using System.Data;
 using CynoNo.Forecast.Engine;
 using Xunit;
 
-// The solver registry is one per process.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace CynoNo.Forecast.Engine.Tests
 {
-	/// <summary>
-	/// Each test starts and ends with no solver open.
-	/// </summary>
-	public class Registry : IDisposable
+	public class Registry : SolverTest
 	{
-		public void Dispose()
-		{
-			while (Solver.NumSolvers() > 0)
-				Solver.Close(Solver.Name(0));
-		}
-
 		[Fact]
 		public void OpensAndClosesByName()
 		{

@@ -4,6 +4,7 @@
  * written from the calls in src/Native.cs; it is built beside the program as libEESlvMgr.dll.so
  * by EESlvMgr.targets. Status calls return 1 for success and 0 for failure.
  */
+#include <math.h>
 #include <stdio.h>
 #include <string.h>
 
@@ -179,4 +180,128 @@ int EESolverMaxReportLen(const char *name, int numInputs, int inputLen, int numO
 int EESolverMaxSettingsLen(const char *name, int numInputs, int inputLen, int numOutputs, int forecastLen)
 {
 	return Solver(name) == NULL ? 0 : 2048;
+}
+
+/* Smooth's window from its parameter text: "window=N", N from 1 to 100, or 3 when empty. */
+static int Window(const char *param, int *window)
+{
+	int end = 0;
+	if (param[0] == 0)
+	{
+		*window = 3;
+		return 1;
+	}
+	return sscanf(param, "window=%d%n", window, &end) == 1 && param[end] == 0
+		&& *window >= 1 && *window <= 100;
+}
+
+/* Trend's line y = a + b*t and residual variance from the sums n, St, Sy, Stt, Sty, Syy. */
+static void Line(const double *s, double *a, double *b, double *variance)
+{
+	double n = s[0], stt = s[3] - s[1] * s[1] / n;
+	*b = stt > 0 ? (s[4] - s[1] * s[2] / n) / stt : 0;
+	*a = (s[2] - *b * s[1]) / n;
+	double sse = s[5] - *a * s[2] - *b * s[4];
+	*variance = n > 2 && sse > 0 ? sse / (n - 2) : 0;
+}
+
+static int Calculate(int update, const char *name, int numInputs, int inputLen,
+	const double *input, int numOutputs, int forecastLen, double *output, double *variance,
+	double *dates, int bufLen, unsigned char *buffer, int paramLen, char *param)
+{
+	const Algorithm *alg = Solver(name);
+	if (alg == NULL || numInputs < alg->minInputs || numInputs > alg->maxInputs
+		|| numOutputs < alg->minOutputs || numOutputs > alg->maxOutputs
+		|| inputLen < alg->minInputLen || inputLen > alg->maxInputLen
+		|| forecastLen < alg->minForecastLen
+		|| forecastLen > (alg->maxForecastLen > 0 ? alg->maxForecastLen : 0)
+		|| bufLen < alg->stateLen * (int)sizeof(double) || paramLen <= 0)
+		return 0;
+
+	double state[6] = { 0 };
+	if (update)
+		memcpy(state, buffer, alg->stateLen * sizeof(double));
+
+	if (alg->kind == PREDICTOR)
+	{
+		double t0 = state[0], a, b, s2;
+		for (int i = 0; i < inputLen; i++)
+		{
+			double t = t0 + i, y = input[i];
+			state[0] += 1;
+			state[1] += t;
+			state[2] += y;
+			state[3] += t * t;
+			state[4] += t * y;
+			state[5] += y * y;
+		}
+		Line(state, &a, &b, &s2);
+		double n = state[0], mean = state[1] / n, stt = state[3] - state[1] * mean;
+		for (int i = 0; i < inputLen + forecastLen; i++)
+		{
+			double t = t0 + i;
+			output[i] = a + b * t;
+			variance[i] = i < inputLen ? s2 : s2 * (1 + 1 / n + (t - mean) * (t - mean) / stt);
+		}
+		snprintf(param, paramLen, "intercept=%.15g;slope=%.15g", a, b);
+	}
+	else if (alg->kind == FILTER)
+	{
+		int window;
+		if (!Window(param, &window))
+			return 0;
+		for (int i = 0; i < inputLen; i++)
+		{
+			int first = i + 1 > window ? i + 1 - window : 0;
+			double sum = 0;
+			for (int j = first; j <= i; j++)
+				sum += input[j];
+			output[i] = sum / (i + 1 - first);
+			variance[i] = (input[i] - output[i]) * (input[i] - output[i]);
+		}
+		state[0] = window;
+		snprintf(param, paramLen, "window=%d", window);
+	}
+	else
+	{
+		int checked = 0;
+		double sse = 0;
+		for (int i = 0; i < inputLen; i++)
+			if (isfinite(output[i]))
+			{
+				checked++;
+				sse += (input[i] - output[i]) * (input[i] - output[i]);
+			}
+		if (checked == 0)
+			return 0;
+		for (int i = 0; i < inputLen; i++)
+			variance[i] = isfinite(output[i])
+				? (input[i] - output[i]) * (input[i] - output[i]) : INFINITY;
+		state[0] += checked;
+		state[1] += sse;
+		snprintf(param, paramLen, "count=%.0f;mse=%.15g", state[0], state[1] / state[0]);
+	}
+
+	double step = inputLen > 1 ? (dates[inputLen - 1] - dates[0]) / (inputLen - 1) : 1;
+	for (int k = inputLen; k < inputLen + forecastLen; k++)
+		if (dates[k] == INFINITY)
+			dates[k] = dates[inputLen - 1] + (k - inputLen + 1) * step;
+	memcpy(buffer, state, alg->stateLen * sizeof(double));
+	return 1;
+}
+
+int EESolverCalculateForecasts(const char *name, int numInputs, int inputLen, double *input,
+	int numOutputs, int forecastLen, double *output, double *variance, double *dates,
+	char *seriesNames, int bufLen, unsigned char *buffer, int paramLen, char *param)
+{
+	return Calculate(0, name, numInputs, inputLen, input, numOutputs, forecastLen, output,
+		variance, dates, bufLen, buffer, paramLen, param);
+}
+
+int EESolverUpdateForecasts(const char *name, int numInputs, int inputLen, double *input,
+	int numOutputs, int forecastLen, double *output, double *variance, double *dates,
+	char *seriesNames, int bufLen, unsigned char *buffer, int paramLen, char *param)
+{
+	return Calculate(1, name, numInputs, inputLen, input, numOutputs, forecastLen, output,
+		variance, dates, bufLen, buffer, paramLen, param);
 }

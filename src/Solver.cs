@@ -168,11 +168,10 @@ namespace CynoNo.Forecast.Engine
 				Solver.MaxForecastLen(sSolverName)
 				);
 
-			StringBuilder pFormBuffer   = new StringBuilder(iBufLen+1);
-			StringBuilder pForm   = new StringBuilder(sForm);
+			StringBuilder pFormBuffer   = new StringBuilder(sForm, iBufLen+1);
 
-			int iCode= Native.EESolverSettingsForm(sSolverName, sForm.Length, 
-                pForm, pModelBuffer.Length, pModelBuffer,  
+			int iCode= Native.EESolverSettingsForm(sSolverName, iBufLen, 
+                pFormBuffer, pModelBuffer.Length, pModelBuffer,  
                 sParam.Length, pParams, 
 				sResPath.Length, sResPath, sServer);
 

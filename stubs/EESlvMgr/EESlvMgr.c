@@ -5,7 +5,9 @@
  * by EESlvMgr.targets. Status calls return 1 for success and 0 for failure.
  */
 #include <math.h>
+#include <stdarg.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 
 #define MAX_NAME 64
@@ -304,4 +306,71 @@ int EESolverUpdateForecasts(const char *name, int numInputs, int inputLen, doubl
 {
 	return Calculate(1, name, numInputs, inputLen, input, numOutputs, forecastLen, output,
 		variance, dates, bufLen, buffer, paramLen, param);
+}
+
+/* Appends to a text of at most max characters with its terminator. */
+static void Append(char *text, int max, const char *format, ...)
+{
+	size_t len = strlen(text);
+	if (len + 1 >= (size_t)max)
+		return;
+	va_list args;
+	va_start(args, format);
+	vsnprintf(text + len, max - len, format, args);
+	va_end(args);
+}
+
+int EESolverModelReport(const char *name, int reportLen, char *report, int bufLen,
+	unsigned char *buffer, int paramLen, unsigned char *params, int pathLen, const char *resPath)
+{
+	static const char *kinds[] = { "predictor", "filter", "test" };
+	const Algorithm *alg = Solver(name);
+	if (reportLen <= 0)
+		return 0;
+	report[0] = 0;
+	if (alg == NULL || bufLen < alg->stateLen * (int)sizeof(double))
+		return 0;
+
+	double state[6], a, b, s2;
+	memcpy(state, buffer, alg->stateLen * sizeof(double));
+	Append(report, reportLen, "Solver: %s\nAlgorithm: %s (%s)\n", name, alg->name, kinds[alg->kind]);
+	if (alg->kind == PREDICTOR)
+	{
+		Line(state, &a, &b, &s2);
+		Append(report, reportLen, "Rows: %.0f\nIntercept: %.15g\nSlope: %.15g\nResidual variance: %.15g\n",
+			state[0], a, b, s2);
+	}
+	else if (alg->kind == FILTER)
+		Append(report, reportLen, "Window: %.0f\n", state[0]);
+	else
+		Append(report, reportLen, "Rows checked: %.0f\nMean squared error: %.15g\n",
+			state[0], state[1] / state[0]);
+	Append(report, reportLen, "Parameters: %.*s\n", (int)strnlen((char *)params, paramLen), params);
+	return 1;
+}
+
+int EESolverSettingsForm(const char *name, int formLen, char *form, int bufLen,
+	unsigned char *buffer, int paramLen, unsigned char *params, int pathLen, const char *resPath,
+	const char *server)
+{
+	if (Solver(name) == NULL || formLen <= 0)
+		return 0;
+	char *formName = strdup(form);
+	form[0] = 0;
+	Append(form, formLen, "<form name=\"%s\" action=\"%s\">", formName, server ? server : "");
+	free(formName);
+
+	const char *text = (const char *)params, *end = text + strnlen(text, paramLen);
+	while (text < end)
+	{
+		const char *pair = memchr(text, ';', end - text);
+		const char *next = pair ? pair : end;
+		const char *equals = memchr(text, '=', next - text);
+		if (equals)
+			Append(form, formLen, "<input name=\"%.*s\" value=\"%.*s\">",
+				(int)(equals - text), text, (int)(next - equals - 1), equals + 1);
+		text = next + 1;
+	}
+	Append(form, formLen, "</form>");
+	return 1;
 }

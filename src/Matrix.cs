@@ -9,7 +9,8 @@ using CynoNo.Forecast.Engine;
 namespace CynoNo.Forecast.Engine
 {
 	/// <summary>
-	/// Filter only builds one Double column per algorithm name and returns the table with no rows.
+	/// Filter runs a series through each algorithm into one Double column per algorithm name, one
+	/// row per series row; an algorithm whose call fails leaves its column empty.
 	/// </summary>
 	public class Matrix
 	{
@@ -32,9 +33,21 @@ namespace CynoNo.Forecast.Engine
 				
 				Reply.EndInit();
 				
-				// The row count is read but never used, so Series contributes nothing to the
-				// result.
 				int iNumRows=Series.Rows.Count;
+				for (int r=0; r<iNumRows; r++)
+					Reply.Rows.Add(Reply.NewRow());
+
+				for (int i=0; i<Algs.Length; i++)
+				{
+					DataTable Output = null, Variance = null;
+					String sBuffer = "", sParam = "";
+					if (Solver.CalculateForecasts(Algs[i], 0, Series, 
+						ref Output, ref Variance, ref sBuffer, ref sParam))
+					{
+						for (int r=0; r<iNumRows; r++)
+							Reply.Rows[r][i] = Output.Rows[r][1];
+					}
+				}
 			}
 			catch
 			{

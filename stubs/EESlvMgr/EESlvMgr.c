@@ -267,20 +267,18 @@ static int Calculate(int update, const char *name, int numInputs, int inputLen,
 	else
 	{
 		int checked = 0;
-		double sse = 0;
 		for (int i = 0; i < inputLen; i++)
-			if (isfinite(output[i]))
-			{
-				checked++;
-				sse += (input[i] - output[i]) * (input[i] - output[i]);
-			}
+			checked += isfinite(output[i]) != 0;
 		if (checked == 0)
 			return 0;
 		for (int i = 0; i < inputLen; i++)
+		{
 			variance[i] = isfinite(output[i])
 				? (input[i] - output[i]) * (input[i] - output[i]) : INFINITY;
+			if (isfinite(output[i]))
+				state[1] += variance[i];
+		}
 		state[0] += checked;
-		state[1] += sse;
 		snprintf(param, paramLen, "count=%.0f;mse=%.15g", state[0], state[1] / state[0]);
 	}
 

@@ -334,7 +334,7 @@ namespace CynoNo.Forecast.Engine
 						pOutputMatrix[ix] = 
 							Convert.ToDouble(Output.Rows[ix][1]);
 					}
-					for (int k=iInputLen; k<iOutLen; k++)
+					for (int k=ii; k<iOutLen; k++)
 						pOutputMatrix[k] = Double.PositiveInfinity;
 				}
 				else			// no meaning in a forecast, only backcast can
@@ -353,7 +353,7 @@ namespace CynoNo.Forecast.Engine
 						pVarianceMatrix[ix] = 
 							Convert.ToDouble(Variance.Rows[ix][1]);
 					}
-					for (int k=iInputLen; k<iOutLen; k++)
+					for (int k=iv; k<iOutLen; k++)
 						pVarianceMatrix[k] = Double.PositiveInfinity;
 				}
 				else			// no meaning in a forecast, only backcast can
@@ -404,9 +404,6 @@ namespace CynoNo.Forecast.Engine
 				}
 				if (iReply == 1)
 				{
-					// save new buffer as a base64 string and the params
-					sBuffer = Convert.ToBase64String(pModelBuffer);
-					sParam  = pModelParam.ToString();
 					if (Output == null)
 						Output = new DataTable();
 					Output.BeginInit();
@@ -508,6 +505,10 @@ namespace CynoNo.Forecast.Engine
 					}
 				
 					Variance.EndLoadData();
+
+					// save new buffer as a base64 string and the params
+					sBuffer = Convert.ToBase64String(pModelBuffer);
+					sParam  = pModelParam.ToString();
 				}
 				pColNames = null;
 				pModelParam = null;

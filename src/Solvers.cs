@@ -116,7 +116,7 @@ namespace CynoNo.Forecast.Engine
 						selected = true;
 					}
 					else if (AlgType == EAlgorithmType.Predictor && iNum > 0 
-						&& name.Contains("Aura")== false)
+						&& name != null && name.Contains("Aura")== false)
 					{
 						selected = true;
 					}

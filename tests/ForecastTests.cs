@@ -65,6 +65,13 @@ namespace CynoNo.Forecast.Engine.Tests
 			Assert.StartsWith("count=10;mse=", testParam);
 			Assert.Equal(sse / 10, Double.Parse(testParam.Substring(13)), 9);
 			Assert.Equal(13, output.Rows.Count);
+			// Rows missing from a shorter earlier result are left unchecked, not read as zeros.
+			while (output.Rows.Count > 4)
+				output.Rows.RemoveAt(4);
+			testBuffer = "";
+			Assert.True(Solver.CalculateForecasts("Backtest", 0, series,
+				ref output, ref variance, ref testBuffer, ref testParam));
+			Assert.StartsWith("count=4;", testParam);
 		}
 
 		[Fact]

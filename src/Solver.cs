@@ -117,7 +117,7 @@ namespace CynoNo.Forecast.Engine
 			byte[] pParams       = new byte[cParam.Length + 1];
 			int z;
 			for(z=0; z < cParam.Length; z++)
-				pParams[z] = (byte) Convert.ToByte(cParam[z]);
+				pParams[z] = Convert.ToByte(cParam[z]);
 			pParams[cParam.Length]=0;
 			
 			// The size is taken for the largest shape the solver accepts; the absolute value keeps
@@ -262,9 +262,9 @@ namespace CynoNo.Forecast.Engine
 		{
 			int iReply=0;                                // EE API success flag
 
-			bool BACKCAST = false;
+			bool bBackcast = false;
 		    if(Solver.MaxForecastLen(sSolverName) < 0)
-			   BACKCAST = true;
+			   bBackcast = true;
 
 			                                             // the input and outputs
 			int iInputLen  = Input.Rows.Count;           // note we must calculate
@@ -284,9 +284,9 @@ namespace CynoNo.Forecast.Engine
 				return false;			// can we do anything without a 
 			}                           // decent set-up ?
 
-			// This array holds the OLE dates, not series values; it is sized to the output length
-			// so the forecast dates fit after the input.
-			double[] pInputMatrix     = new double[ iOutLen];
+			// The OLE dates are sized to the output length so the forecast dates fit after the
+			// input.
+			double[] pDateTime        = new double[ iOutLen];
 			double[] pInputSeries     = new double[iBufLen];
 			double[] pOutputMatrix    = new double[iOutLen];
 			double[] pVarianceMatrix  = new double[iOutLen];
@@ -297,7 +297,7 @@ namespace CynoNo.Forecast.Engine
 				for (int i=0; i<iInputLen; i++)
 				{
 					OleDateTime = (DateTime)Input.Rows[i][0];
-					pInputMatrix[i] = OleDateTime.ToOADate();
+					pDateTime[i] = OleDateTime.ToOADate();
 
 					for (int j=0; j<iNumInputs; j++)
 						pInputSeries[i+j*iInputLen] = 
@@ -306,7 +306,7 @@ namespace CynoNo.Forecast.Engine
 				// Positive infinity marks dates the solver has not yet filled.
 				for (int i=iInputLen; i<iOutLen; i++)
 				{
-					pInputMatrix[i] = Double.PositiveInfinity;
+					pDateTime[i] = Double.PositiveInfinity;
 				}
 
 				StringBuilder pColNames   = new StringBuilder();
@@ -325,7 +325,7 @@ namespace CynoNo.Forecast.Engine
                 int ix;
 				// Only a backcast seeds outputs from an earlier result, reading column 1 of at
 				// most iInputLen rows; the rest stays infinite.
-				if(BACKCAST && Output != null && Output.Columns.Count > 1)
+				if(bBackcast && Output != null && Output.Columns.Count > 1)
 				{
 					int iOutputRows = Output.Rows.Count;
 					int ii = Math.Min(iInputLen, iOutputRows);
@@ -344,7 +344,7 @@ namespace CynoNo.Forecast.Engine
 				}	
 				
 				
-				if(BACKCAST && Variance != null && Variance.Columns.Count > 1)
+				if(bBackcast && Variance != null && Variance.Columns.Count > 1)
 				{
 					int iVarianceRows = Variance.Rows.Count;
 					int iv = Math.Min(iInputLen, iVarianceRows);
@@ -391,7 +391,7 @@ namespace CynoNo.Forecast.Engine
 					iReply = 
 						Native.EESolverCalculateForecasts(sSolverName, iNumInputs, 
 						iInputLen, pInputSeries, iNumOutputs, iForecastLen, 
-						pOutputMatrix, pVarianceMatrix, pInputMatrix, pColNames,
+						pOutputMatrix, pVarianceMatrix, pDateTime, pColNames,
 						iModelBufLen, pModelBuffer, iParamLen, pModelParam);
 				}
 				else
@@ -399,7 +399,7 @@ namespace CynoNo.Forecast.Engine
 					iReply = 
 						Native.EESolverUpdateForecasts(sSolverName, iNumInputs, 
 						iInputLen, pInputSeries, iNumOutputs, iForecastLen, 
-						pOutputMatrix, pVarianceMatrix, pInputMatrix, pColNames,
+						pOutputMatrix, pVarianceMatrix, pDateTime, pColNames,
 						iModelBufLen, pModelBuffer, iParamLen, pModelParam);
 				}
 				if (iReply == 1)
@@ -432,7 +432,7 @@ namespace CynoNo.Forecast.Engine
 					for (int i=0; i<Math.Min(irc, iOutLen); i++)
 					{
 						// The dates are read back from the array the solver may have written to.
-						Output.Rows[i][0] = Date.FromOLE(pInputMatrix[i]);
+						Output.Rows[i][0] = Date.FromOLE(pDateTime[i]);
 										
 						for (int j=0; j<iNumOutputs; j++)
 						{
@@ -445,7 +445,7 @@ namespace CynoNo.Forecast.Engine
 						object[] row = 
 							new object[icc];
 				
-						row[0] = Date.FromOLE(pInputMatrix[i]);
+						row[0] = Date.FromOLE(pDateTime[i]);
 						for (int j=0; j<iNumOutputs; j++)
 						{
 							row[j+1] = 
@@ -480,7 +480,7 @@ namespace CynoNo.Forecast.Engine
 
 					for (int i=0; i<Math.Min(irc, iOutLen); i++)
 					{
-						Variance.Rows[i][0] = Date.FromOLE(pInputMatrix[i]);
+						Variance.Rows[i][0] = Date.FromOLE(pDateTime[i]);
 										
 						for (int j=0; j<iNumOutputs; j++)
 						{
@@ -494,7 +494,7 @@ namespace CynoNo.Forecast.Engine
 						object[] row = 
 							new object[icc];
 				
-						row[0] = Date.FromOLE(pInputMatrix[i]);
+						row[0] = Date.FromOLE(pDateTime[i]);
 						for (int j=0; j<iNumOutputs; j++)
 						{
 							row[j+1] = 
@@ -522,7 +522,7 @@ namespace CynoNo.Forecast.Engine
 			pInputSeries = null;
             pOutputMatrix = null;
 			pVarianceMatrix = null;
-			pInputMatrix = null;
+			pDateTime = null;
 
 			if (iReply == 1)
 				return true;

@@ -109,29 +109,29 @@ namespace CynoNo.Forecast.Engine
 				{
 					bool selected = false;
 					String name  = Solver.Name(i);
-					int    iNum  = Solver.MaxForecastLen(name);
+					int    iMaxForecastLen = Solver.MaxForecastLen(name);
 
 					if (AlgType == EAlgorithmType.Any)
 					{
 						selected = true;
 					}
-					else if (AlgType == EAlgorithmType.Predictor && iNum > 0 
+					else if (AlgType == EAlgorithmType.Predictor && iMaxForecastLen > 0 
 						&& name != null && name.Contains("Aura")== false)
 					{
 						selected = true;
 					}
-					else if (AlgType == EAlgorithmType.Filter && iNum == 0)
+					else if (AlgType == EAlgorithmType.Filter && iMaxForecastLen == 0)
 					{
 						selected = true;
 					}
-					else if (AlgType == EAlgorithmType.Test && iNum < 0)
+					else if (AlgType == EAlgorithmType.Test && iMaxForecastLen < 0)
 					{
 						selected = true;
 					}
 
 					if (selected)
 					{
-						object[] row = new object[1];
+						object[] row = new object[iNumColumns];
 				
 						row[0] = name;
 			

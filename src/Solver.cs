@@ -328,13 +328,13 @@ namespace CynoNo.Forecast.Engine
 				if(bBackcast && Output != null && Output.Columns.Count > 1)
 				{
 					int iOutputRows = Output.Rows.Count;
-					int ii = Math.Min(iInputLen, iOutputRows);
-					for (ix=0; ix<ii; ix++)
+					int iSeedRows = Math.Min(iInputLen, iOutputRows);
+					for (ix=0; ix<iSeedRows; ix++)
 					{
 						pOutputMatrix[ix] = 
 							Convert.ToDouble(Output.Rows[ix][1]);
 					}
-					for (int k=ii; k<iOutLen; k++)
+					for (int k=iSeedRows; k<iOutLen; k++)
 						pOutputMatrix[k] = Double.PositiveInfinity;
 				}
 				else			// no meaning in a forecast, only backcast can
@@ -347,13 +347,13 @@ namespace CynoNo.Forecast.Engine
 				if(bBackcast && Variance != null && Variance.Columns.Count > 1)
 				{
 					int iVarianceRows = Variance.Rows.Count;
-					int iv = Math.Min(iInputLen, iVarianceRows);
-					for (ix=0; ix<iv; ix++)
+					int iSeedRows = Math.Min(iInputLen, iVarianceRows);
+					for (ix=0; ix<iSeedRows; ix++)
 					{
 						pVarianceMatrix[ix] = 
 							Convert.ToDouble(Variance.Rows[ix][1]);
 					}
-					for (int k=iv; k<iOutLen; k++)
+					for (int k=iSeedRows; k<iOutLen; k++)
 						pVarianceMatrix[k] = Double.PositiveInfinity;
 				}
 				else			// no meaning in a forecast, only backcast can
